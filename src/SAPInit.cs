@@ -1,0 +1,38 @@
+using SAP.Middleware.Connector;
+
+namespace VALTERO.SAP.MiddleWare
+{
+    public class SAPInit
+    {
+        /// <summary>
+        /// Both overloads register a new configuration and fetch the destination named "ECC"; the
+        /// caller must unregister the returned configuration.
+        /// </summary>
+        public static IDestinationConfiguration GetDest(ref RfcDestination prd)
+        {
+            IDestinationConfiguration destin = new SAPConfig();
+            RfcDestinationManager.RegisterDestinationConfiguration(destin);
+            prd = RfcDestinationManager.GetDestination("ECC");
+            return destin;
+
+        }
+
+        public static IDestinationConfiguration GetDest(string strSapConnect,ref RfcDestination prd)
+        {
+            IDestinationConfiguration destin = new SAPConfig(strSapConnect);
+            try
+            {
+                RfcDestinationManager.RegisterDestinationConfiguration(destin);
+                prd = RfcDestinationManager.GetDestination("ECC");
+            }
+            catch
+            {
+                // A failed first attempt is tried once more the same way; a second failure is
+                // passed to the caller.
+                RfcDestinationManager.RegisterDestinationConfiguration(destin);
+                prd = RfcDestinationManager.GetDestination("ECC");
+            }
+            return destin;
+        }
+    }
+}
