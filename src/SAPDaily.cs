@@ -26,7 +26,7 @@ namespace VALTERO.SAP.MiddleWare
             RfcDestination destination = null;
             // Registered outside the try, so a failure here is thrown to the caller instead of
             // returning null.
-            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, out destination);
+            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, ref destination);
             DataTable _DataTable = new DataTable();
 
             try

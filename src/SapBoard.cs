@@ -27,7 +27,7 @@ namespace VALTERO.SAP.MiddleWare
             RfcDestination destination = null;
             // Registers a destination configuration for this call; the finally block must
             // unregister it, or the next GetDest registration would meet one already in place.
-            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, out destination);
+            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, ref destination);
 
             try
             {
@@ -198,7 +198,7 @@ namespace VALTERO.SAP.MiddleWare
 
             //注册RFC目標的配置信息
             RfcDestination destination = null;
-            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, out destination);
+            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, ref destination);
 
             try
             {
@@ -307,7 +307,7 @@ namespace VALTERO.SAP.MiddleWare
 
             //注册RFC目標的配置信息
             RfcDestination destination = null;
-            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, out destination);
+            IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, ref destination);
 
             try
             {

@@ -106,9 +106,9 @@ namespace VALTERO.SAP.MiddleWare
 
                     row["WERKS"] = tpwerk;
 
-                    // Only rows for exactly this order, line and plant are kept; a null werk
-                    // matches no rows here even though it queried every plant.
-                    if (odf == tpmatnr  && rowproj== tpposnr && tpwerk == werk)
+                    // Only rows for exactly this order and line are kept, and for this plant
+                    // unless werk is null, which queried every plant.
+                    if (odf == tpmatnr  && rowproj== tpposnr && (werk == null || tpwerk == werk))
                     {
                         row["LGORT"] = table[i].GetString("LGORT");
                         row["VBELN"] = tpmatnr;
