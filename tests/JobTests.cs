@@ -323,18 +323,20 @@ public class JobTests
     {
         string answer = "S";
         Erp.Answer("ZSMES_PECN_QACHECK", f => f.SetValue("OV_RESULT", answer));
-        Func<string, Dictionary<string, string>> entry = vbeln => new[] { "WERKS", "ARBPL", "STAUTS", "AEDAT", "CPUTM", "USNAM" }
-            .ToDictionary(k => k, k => k.ToLower()).Concat(new[] { new KeyValuePair<string, string>("VBELN", vbeln) })
-            .ToDictionary(p => p.Key, p => p.Value);
+        Func<string, Dictionary<string, string>> entry = vbeln => new Dictionary<string, string>
+        {
+            { "WERKS", "1036" }, { "VBELN", vbeln }, { "ARBPL", "A1" }, { "STAUTS", "L" },
+            { "AEDAT", "20261213" }, { "CPUTM", "080000" }, { "USNAM", "qa" }
+        };
         var info = new List<Dictionary<string, string>> { entry("ODF1"), entry("ODF2") };
 
         Assert.True(new SapPECNLock().QACHECKTOPECN(info));
         Assert.Equal("220", Erp.Client);
         IRfcTable sent = Erp.Call.GetTable("IT_ZTPP_SMES_PECN_C");
         Assert.Equal(new[] { "ODF1", "ODF2" }, new[] { sent[0].GetString("VBELN"), sent[1].GetString("VBELN") });
-        Assert.Equal("usnam", sent[1].GetString("USNAM"));
+        Assert.Equal("qa", sent[1].GetString("USNAM"));
 
-        answer = "E";
+        answer = "W";
         Assert.False(new SapPECNLock().QACHECKTOPECN(info));
 
         Erp.Call = null;
