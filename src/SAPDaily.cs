@@ -79,9 +79,7 @@ namespace VALTERO.SAP.MiddleWare
                     dr["APMONTH"] = IT_KQ[icount - 1].GetString("APMONTH");
                     dr["WERKS_GRP"] = IT_KQ[icount - 1].GetString("WERKS_GRP");
                     dr["WORKDATE"] = IT_KQ[icount - 1].GetString("WORKDATE");
-                    // EMPNO is read as a double and stored as text in a string column, so a value
-                    // like 1234 becomes "1234" but very long numbers may lose digits.
-                    dr["EMPNO"] = IT_KQ[icount - 1].GetDouble("EMPNO");
+                    dr["EMPNO"] = IT_KQ[icount - 1].GetString("EMPNO");
                     dr["EMPNAME"] = IT_KQ[icount - 1].GetString("EMPNAME");
                     dr["ANSVH"] = IT_KQ[icount - 1].GetString("ANSVH");
                     dr["DEPTNO"] = IT_KQ[icount - 1].GetString("DEPTNO");

@@ -12,7 +12,16 @@ namespace VALTERO.SAP.MiddleWare
         {
             IDestinationConfiguration destin = new SAPConfig();
             RfcDestinationManager.RegisterDestinationConfiguration(destin);
-            prd = RfcDestinationManager.GetDestination("ECC");
+            try
+            {
+                prd = RfcDestinationManager.GetDestination("ECC");
+            }
+            catch
+            {
+                // A failed fetch unregisters the configuration before it reaches the caller.
+                RfcDestinationManager.UnregisterDestinationConfiguration(destin);
+                throw;
+            }
             return destin;
 
         }
@@ -27,10 +36,19 @@ namespace VALTERO.SAP.MiddleWare
             }
             catch
             {
-                // A failed first attempt is tried once more the same way; a second failure is
-                // passed to the caller.
-                RfcDestinationManager.RegisterDestinationConfiguration(destin);
-                prd = RfcDestinationManager.GetDestination("ECC");
+                // A failed first attempt is tried once more from a fresh registration; a second
+                // failure unregisters it and is passed to the caller.
+                RfcDestinationManager.UnregisterDestinationConfiguration(destin);
+                try
+                {
+                    RfcDestinationManager.RegisterDestinationConfiguration(destin);
+                    prd = RfcDestinationManager.GetDestination("ECC");
+                }
+                catch
+                {
+                    RfcDestinationManager.UnregisterDestinationConfiguration(destin);
+                    throw;
+                }
             }
             return destin;
         }

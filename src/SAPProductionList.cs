@@ -30,13 +30,12 @@ namespace VALTERO.SAP.MiddleWare
                 RfcRepository rfcrep = rfcDest.Repository;
                 IRfcFunction rfcfun = rfcrep.CreateFunction("ZFR00PP_ODF_INFO");
 
-                // IT_WERKS is a range selection: SIGN "I" includes matches. With OPTION "EQ" the
-                // ERP normally compares against LOW only, so HIGH may be ignored. Changing the
-                // plant range means changing OPTION as well.
+                // IT_WERKS is a range selection: SIGN "I" includes matches, and OPTION "BT" takes
+                // every plant from LOW to HIGH.
                 IRfcTable wery = rfcfun.GetTable("IT_WERKS", true);
                 IRfcStructure struc = rfcrep.GetStructureMetadata("/BEV2/ED_RG_S_WERKS").CreateStructure();
                 struc.SetValue("SIGN", "I");
-                struc.SetValue("OPTION", "EQ");
+                struc.SetValue("OPTION", "BT");
                 struc.SetValue("LOW", "1036");
                 struc.SetValue("HIGH", "1038");
                 wery.Insert(struc);

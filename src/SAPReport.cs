@@ -74,7 +74,8 @@ namespace VALTERO.SAP.MiddleWare
             catch (Exception ex)
             {
 
-                // Any exception is swallowed here and the caller only sees the preset "E" reply.
+                // Any exception is caught here; the caller sees the preset "E" reply with its message.
+                arrReturn[2] = ex.Message;
                 return arrReturn;
             }
             finally

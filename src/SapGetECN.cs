@@ -55,7 +55,7 @@ namespace VALTERO.SAP.MiddleWare
             {
                 //读取ECN
                 RfcDestination prd = null;
-                var sapDest = SAPInit.GetDest(SAPConnect.ConnectionStringTest220, ref prd);
+                var sapDest = SAPInit.GetDest(StrSapConnect, ref prd);
                 try
                 {
                     RfcRepository repository = prd.Repository;
@@ -138,7 +138,7 @@ namespace VALTERO.SAP.MiddleWare
             if (!string.IsNullOrEmpty(odf))
             {
                 RfcDestination prd = null;
-                var sapDest = SAPInit.GetDest(SAPConnect.ConnectionStringTest220, ref prd);
+                var sapDest = SAPInit.GetDest(StrSapConnect, ref prd);
                 try
                 {
                     RfcRepository repository = prd.Repository;
@@ -198,7 +198,7 @@ namespace VALTERO.SAP.MiddleWare
             if (!string.IsNullOrEmpty(odf) || !string.IsNullOrEmpty(workorder))
             {
                 RfcDestination prd = null;
-                var sapDest = SAPInit.GetDest(SAPConnect.ConnectionStringTest220, ref prd);
+                var sapDest = SAPInit.GetDest(StrSapConnect, ref prd);
                 try
                 {
                     RfcRepository repository = prd.Repository;

@@ -46,6 +46,8 @@ public class ConnectionTests
     {
         ErpStandIn.Functions.Clear();
         Assert.Throws<InvalidOperationException>(() => SapBoard.ZSMES_GET_MATERIEL_CLASS("M-100"));
+        RfcDestination d = null;
+        Assert.Throws<IndexOutOfRangeException>(() => SAPInit.GetDest("ASHOST;CLIENT=220", ref d));
 
         Erp.Answer("ZSMES_GET_MATERIEL_CLASS", f => f.GetTable("OT_CLASS").Row("ATNAM", "COLOR"));
         Assert.Single(SapBoard.ZSMES_GET_MATERIEL_CLASS("M-100").Rows);

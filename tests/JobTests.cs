@@ -123,7 +123,8 @@ public class JobTests
         DataTable result = new SAPProductionList().GetProductionList();
 
         Assert.Equal("220", Erp.Client);
-        Assert.Equal("1036", Erp.Call.GetTable("IT_WERKS")[0].GetString("LOW"));
+        IRfcStructure plants = Erp.Call.GetTable("IT_WERKS")[0];
+        Assert.Equal(new[] { "BT", "1036", "1038" }, new[] { plants.GetString("OPTION"), plants.GetString("LOW"), plants.GetString("HIGH") });
         Assert.Equal(new object[] { "O2", "E", "B2", "C2", "20261221", "B", "2" }, result.Rows[1].ItemArray);
     }
 
@@ -144,7 +145,7 @@ public class JobTests
         Assert.Equal("800", Erp.Client);
 
         ErpStandIn.Functions.Clear();
-        Assert.Equal(new[] { "SAP接口连接失败", "E", "SAP接口连接失败" }, new SapReport().SapReportRun(row));
+        Assert.Equal(new[] { "SAP接口连接失败", "E", "The ERP has no function ZSMES_CONFCRE." }, new SapReport().SapReportRun(row));
     }
 
     [Fact]
@@ -195,7 +196,7 @@ public class JobTests
         Erp.Answer("ZSMES_ECN", f => EcnRows(f.GetTable("ET_SET")));
 
         DataTable result = SapGetECN.GetECNInfo("ODF1", true);
-        Assert.Equal("220", Erp.Client);
+        Assert.Equal("800", Erp.Client);
         Assert.Equal("ODF1", Erp.Call.GetString("IV_ODF"));
         Assert.Equal(new[] { "E1", "E2" }, Column(result, "ECNO"));
         Assert.Equal(new[] { "X1", "5512" }, new[] { result.Rows[1]["ARBPL"], result.Rows[1]["MATNR"] });
@@ -210,7 +211,7 @@ public class JobTests
 
         DataTable result = SapGetECN.GetCMPECNInfo("ODF1");
 
-        Assert.Equal("220", Erp.Client);
+        Assert.Equal("800", Erp.Client);
         Assert.Equal("ODF1", Erp.Call.GetTable("IT_KDAUF")[0].GetString("KDAUF"));
         Assert.Equal(new[] { "E2", "E3", "E1" }, Column(result, "ECNO"));
         Assert.Equal(new DateTime(2026, 11, 1, 9, 30, 0), result.Rows[0]["DATE"]);
@@ -229,7 +230,7 @@ public class JobTests
 
         DataTable result = SapGetECN.GetBOMList("ODF1", "WO1");
 
-        Assert.Equal("220", Erp.Client);
+        Assert.Equal("800", Erp.Client);
         Assert.Equal(new[] { "ODF1", "WO1" }, new[] { Erp.Call.GetString("Z_PICI_NO"), Erp.Call.GetString("Z_AUFNR") });
         Assert.Equal(new[] { "9901", "T600" }, Column(result, "MATNR"));
     }

@@ -14,7 +14,6 @@ namespace SAP.Middleware.Connector
         string GetString(string name);
         int GetInt(string name);
         decimal GetDecimal(string name);
-        double GetDouble(string name);
     }
 
     public interface IRfcStructure : IRfcDataContainer, ICloneable
@@ -91,11 +90,6 @@ namespace SAP.Middleware.Connector
             return Convert.ToDecimal(GetValue(name) ?? 0, CultureInfo.InvariantCulture);
         }
 
-        public double GetDouble(string name)
-        {
-            return Convert.ToDouble(GetValue(name) ?? 0, CultureInfo.InvariantCulture);
-        }
-
         public object Clone()
         {
             RfcStructure copy = new RfcStructure();
@@ -140,7 +134,6 @@ namespace SAP.Middleware.Connector
         public string GetString(string name) { return CurrentRow.GetString(name); }
         public int GetInt(string name) { return CurrentRow.GetInt(name); }
         public decimal GetDecimal(string name) { return CurrentRow.GetDecimal(name); }
-        public double GetDouble(string name) { return CurrentRow.GetDouble(name); }
     }
 
     /// <summary>
