@@ -23,8 +23,6 @@ namespace VALTERO.SAP.MiddleWare
         //通过字典变量输入配置参数
         public RfcConfigParameters GetParameters(string destinationName)
         {
-            string _varSapConnect = SapConnect;
-
             RfcConfigParameters sapparameters = new RfcConfigParameters();
             string[] _arrSapConnect;
             // An empty connection string falls back to the SapConnect app setting; if that setting

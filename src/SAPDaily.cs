@@ -27,7 +27,6 @@ namespace VALTERO.SAP.MiddleWare
             // Registered outside the try, so a failure here is thrown to the caller instead of
             // returning null.
             IDestinationConfiguration Dest = SAPInit.GetDest(StrSapConnect, ref destination);
-            DataTable _DataTable = new DataTable();
 
             try
             {

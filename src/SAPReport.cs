@@ -23,8 +23,6 @@ namespace VALTERO.SAP.MiddleWare
             RfcDestination myrfc = null;
             IDestinationConfiguration dest = SAPInit.GetDest(SAPConnect.ConnectionStringPublish, ref myrfc);
 
-            //DataTable 声明
-            DataTable dt = new DataTable();
             try
             {
 
@@ -36,7 +34,7 @@ namespace VALTERO.SAP.MiddleWare
 
                 IRfcTable input = myfunction.GetTable("INPUT", true);
                 IRfcStructure ZZERP_TABLE_CONFCRE = rfcepo.GetStructureMetadata("ZSMES_CONFCRE").CreateStructure();
-                ZZERP_TABLE_CONFCRE.SetValue("Z_KEY", Row["Z_KEY"].ToString());
+                ZZERP_TABLE_CONFCRE.SetValue("Z_KEY", strZKey);
                 ZZERP_TABLE_CONFCRE.SetValue("PLANT", Row["PLANT"].ToString());
                 ZZERP_TABLE_CONFCRE.SetValue("AUFNR", Row["AUFNR"].ToString());
                 ZZERP_TABLE_CONFCRE.SetValue("WORK_CNTR", Row["WORK_CNTR"].ToString());

@@ -20,8 +20,6 @@ namespace VALTERO.SAP.MiddleWare
         public static DataTable ZSMES_ORDERIN(DataTable dt)
         {
             DataTable resultDT = new DataTable();
-            string systime = string.Empty;
-            string db = string.Empty;
 
             //注册RFC目標的配置信息
             RfcDestination destination = null;
@@ -300,10 +298,6 @@ namespace VALTERO.SAP.MiddleWare
             dt.Columns.AddRange(new DataColumn[] { KBH, WERTS, ODF, BOM });
 
             DataRow Row = null;
-            string MessageID = string.Empty;
-            string MessageCode = string.Empty;
-            string MessageDEC = string.Empty;
-            string MessageMEMO = string.Empty;
 
             //注册RFC目標的配置信息
             RfcDestination destination = null;
