@@ -82,16 +82,16 @@ namespace VALTERO.SAP.MiddleWare
                 for (int i = 0; i < output.Count; ++i)
                 {
                     output.CurrentIndex = i;
-                    String title2 = output.GetString("KBH");
-                    String title3 = output.GetString("MSGTXT");
+                    String KBH = output.GetString("KBH");
+                    String MSGTXT = output.GetString("MSGTXT");
                     // The RFC field is spelled ZSTAUTS and is stored here under SAP_ZStatus;
                     // renaming either side breaks the mapping.
-                    String title6 = output.GetString("ZSTAUTS");
+                    String ZSTAUTS = output.GetString("ZSTAUTS");
 
                     DataRow row = resultDT.NewRow();
-                    row["KBH"] = title2;
-                    row["MSGTXT"] = title3;
-                    row["SAP_ZStatus"] = title6;
+                    row["KBH"] = KBH;
+                    row["MSGTXT"] = MSGTXT;
+                    row["SAP_ZStatus"] = ZSTAUTS;
 
                     resultDT.Rows.Add(row);
                 }
@@ -287,15 +287,13 @@ namespace VALTERO.SAP.MiddleWare
         /// <returns></returns>
         public static DataTable ZSMES_GET_MATERIEL_CLASS(string Bom, string Language = "EN")
         {
-            // Column variable names do not match the column names they create; the strings are
-            // what callers see.
             DataTable dt = new DataTable();
 
-            DataColumn KBH = new DataColumn("CO_MATNR", typeof(string));
-            DataColumn WERTS = new DataColumn("MAKTX", typeof(string));
-            DataColumn ODF = new DataColumn("ATNAM", typeof(string));
-            DataColumn BOM = new DataColumn("ATWRT", typeof(string));
-            dt.Columns.AddRange(new DataColumn[] { KBH, WERTS, ODF, BOM });
+            DataColumn CO_MATNR = new DataColumn("CO_MATNR", typeof(string));
+            DataColumn MAKTX = new DataColumn("MAKTX", typeof(string));
+            DataColumn ATNAM = new DataColumn("ATNAM", typeof(string));
+            DataColumn ATWRT = new DataColumn("ATWRT", typeof(string));
+            dt.Columns.AddRange(new DataColumn[] { CO_MATNR, MAKTX, ATNAM, ATWRT });
 
             DataRow Row = null;
 

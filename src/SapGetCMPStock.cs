@@ -86,7 +86,6 @@ namespace VALTERO.SAP.MiddleWare
                     row["MATNR"] = table[i].GetString("MATNR");
 
                     var tpwerk = table[i].GetString("WERKS");
-                    var tpmatnr = "";
                     var tpvbeln = "";
                     var tpposnr = "";
                     var tpkalab = "";
@@ -94,12 +93,12 @@ namespace VALTERO.SAP.MiddleWare
                     // rowproj is also empty.
                     if (isWBS)
                     {
-                        tpmatnr = table[i].GetString("POSID");
+                        tpvbeln = table[i].GetString("POSID");
                         tpkalab = table[i].GetString("PRLAB");
                     }
                     else
                     {
-                        tpmatnr = table[i].GetString("VBELN");
+                        tpvbeln = table[i].GetString("VBELN");
                         tpposnr = table[i].GetString("POSNR");
                         tpkalab = table[i].GetString("KALAB");
                     }
@@ -108,10 +107,10 @@ namespace VALTERO.SAP.MiddleWare
 
                     // Only rows for exactly this order and line are kept, and for this plant
                     // unless werk is null, which queried every plant.
-                    if (odf == tpmatnr  && rowproj== tpposnr && (werk == null || tpwerk == werk))
+                    if (odf == tpvbeln  && rowproj== tpposnr && (werk == null || tpwerk == werk))
                     {
                         row["LGORT"] = table[i].GetString("LGORT");
-                        row["VBELN"] = tpmatnr;
+                        row["VBELN"] = tpvbeln;
                         row["POSNR"] = tpposnr;
                         row["KALAB"] = tpkalab;
 

@@ -223,22 +223,22 @@ namespace VALTERO.SAP.MiddleWare
                         tableList.CurrentIndex = i;
                         string arbpl = tableList.GetString("ARBPL");
                         string matnr = tableList.GetString("MATNR");
-                        bool isegre = false;
+                        bool isMatch = false;
                         // Only the first work-centre check ignores case; the other two must match
                         // exactly.
                         if (arbpl.ToUpper() == "SJCYJG" || arbpl == "SJCBC" || arbpl == "HZSJCYJG")
                         {
-                            isegre = true;
+                            isMatch = true;
                         }
                         else
                         {
                             if (matnr.StartsWith("55") || matnr.StartsWith("56") || matnr.StartsWith("62")  || matnr.StartsWith("T6"))
                             {
-                                isegre = true;
+                                isMatch = true;
                             }
                         }
 
-                        if (isegre)
+                        if (isMatch)
                         {
                             DataRow row = dt.NewRow();
                             row["ARBPL"] = arbpl;
