@@ -16,9 +16,9 @@ namespace VALTERO.SAP.MiddleWare
             string strZKey = Row["Z_KEY"].ToString();
             string[] arrReturn = new string[3];
             //创建返回数组
-            arrReturn[0] = ("SAP接口连接失败");
-            arrReturn[1] = ("E");
-            arrReturn[2] = ("SAP接口连接失败");
+            arrReturn[0] = "SAP接口连接失败";
+            arrReturn[1] = "E";
+            arrReturn[2] = "SAP接口连接失败";
             //sap系统连接
             RfcDestination myrfc = null;
             IDestinationConfiguration dest = SAPInit.GetDest(SAPConnect.ConnectionStringPublish, ref myrfc);
@@ -61,9 +61,9 @@ namespace VALTERO.SAP.MiddleWare
                     string Z_KEY = ret.GetString("Z_KEY");
                     string TYPE = ret.GetString("TYPE");
                     string MESSAGE = ret.GetString("MESSAGE");
-                    arrReturn[0] = (Z_KEY.ToString());
-                    arrReturn[1] = (TYPE.ToString());
-                    arrReturn[2] = (MESSAGE.ToString());
+                    arrReturn[0] = Z_KEY;
+                    arrReturn[1] = TYPE;
+                    arrReturn[2] = MESSAGE;
 
                 }
 

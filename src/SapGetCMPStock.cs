@@ -77,7 +77,7 @@ namespace VALTERO.SAP.MiddleWare
                 bool isWBS = ODFIsWBS(odf);
 
                 #region 保存到DataTable中
-                string tableName = isWBS == true ? "ET_MSPR" : "ET_MSKA";
+                string tableName = isWBS ? "ET_MSPR" : "ET_MSKA";
                 var table = run.GetTable(tableName);
                 for (int i = 0; i < table.Count; i++)
                 {

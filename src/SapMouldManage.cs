@@ -18,8 +18,8 @@ namespace VALTERO.SAP.MiddleWare
             string[] arrReturn = new string[3];
             // Stays "E" with an empty message if the call throws before the reply is read. The
             // exception itself still propagates, because there is no catch.
-            arrReturn[0] = ("E");
-            arrReturn[1] = ("");
+            arrReturn[0] = "E";
+            arrReturn[1] = "";
             // The dictionary is assigned before any work so that the out parameter is set even on
             // an early exception.
             assets = new Dictionary<string, string>();
@@ -125,8 +125,8 @@ namespace VALTERO.SAP.MiddleWare
         public string[] UploadProducts(DataTable dt)
         {
             string[] arrReturn = new string[3];
-            arrReturn[0] = ("E");
-            arrReturn[1] = ("");
+            arrReturn[0] = "E";
+            arrReturn[1] = "";
 
             RfcDestination myrfc = null;
             IDestinationConfiguration dest = SAPInit.GetDest(SAPConnect.ConnectionStringTest220, ref myrfc);
